@@ -1,0 +1,46 @@
+using System.Linq;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.UI;
+
+namespace ValleTia.SpecialNodes
+{
+    /// <summary>
+    /// Node listing the work objects of a task.
+    /// </summary>
+    public class SpecialNodeTargets : SpecialNodeBase
+    {
+        public SpecialNodeTargets(RsTask task)
+            : base(task)
+        {
+        }
+
+        public override string Name
+        {
+            get { return base.Name; }
+            set { base.Name = value; }
+        }
+
+        public override object Parent
+        {
+            get { return base.Parent; }
+        }
+
+        public override bool HasNodeChildren()
+        {
+            RsTask task = (RsTask)Parent;
+            // Joint targets also make the node expandable, through its joint target child node,
+            // even though only work objects are listed here.
+            if (task.FindFirstDataDeclarationByType(typeof(RsWorkObject)) != null)
+                return true;
+            return task.FindFirstDataDeclarationByType(typeof(RsJointTarget)) != null;
+        }
+
+        public override object[] GetNodeChildren()
+        {
+            // Lists only work objects, sorted naturally.
+            return ((RsTask)Parent).FindDataDeclarationsByType(typeof(RsWorkObject))
+                .OrderBy(o => o.DisplayName, UIServices.NaturalOrderSorter)
+                .ToArray();
+        }
+    }
+}
