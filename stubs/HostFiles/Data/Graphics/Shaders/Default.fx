@@ -1,0 +1,1 @@
+Placeholder for the host's graphics shader: a blank stand-in file, not the real one.
