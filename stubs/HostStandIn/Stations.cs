@@ -214,6 +214,9 @@ namespace ABB.Robotics.RobotStudio.Stations
             if (!File.Exists(fileName))
                 throw new FileNotFoundException("Geometry file not found", fileName);
             var part = new Part { Name = Path.GetFileNameWithoutExtension(fileName), HasGeometry = true };
+            // A library file gives a component linked to its library.
+            if (new[] { ".rslib", ".rlb" }.Contains(Path.GetExtension(fileName).ToLowerInvariant()))
+                part.Library = new GraphicComponentLibrary { Name = part.Name, RootComponent = part };
             into.Add(part);
             return part;
         }
