@@ -19,25 +19,25 @@ namespace ValleTia.Example
             var station = new Station { Name = "Cell" };
             var controller = new RsIrc5Controller { Name = "Controller1" };
             var task = new RsTask { Name = "T_ROB1" };
-            Add(station, controller);
-            Add(controller, task);
-            Add(task, new RsWorkObject { Name = "wobj1" });
+            station.Children.Add(controller);
+            controller.Children.Add(task);
+            task.Children.Add(new RsWorkObject { Name = "wobj1" });
             station.GraphicComponents.Add(new Mechanism { Name = "IRB", MechanismType = MechanismType.Robot, Task = task });
             var gripper = new Part { Name = "Gripper" };
             station.GraphicComponents.Add(gripper);
             var table = new GraphicComponentGroup { Name = "Table" };
             table.GraphicComponents.Add(new Part { Name = "Box" });
             station.GraphicComponents.Add(table);
-            Add(station, new Frame { Name = "Frame1" });
+            station.Children.Add(new Frame { Name = "Frame1" });
 
             var conveyor = new Conveyor { Name = "Conveyor" };
             var source = new ConveyorObjectSource { Name = "Source" };
-            Add(conveyor, source);
+            conveyor.Children.Add(source);
             source.ConveyorObjectPrototypes.Add(new ConveyorObjectPrototype { Name = "Prototype", GraphicComponent = new Part { Name = "Crate" }, ConveyorObject = new ConveyorObject(), Pitch = 0.5 });
             var connection = new ConveyorConnection { Name = "Connection" };
             conveyor.Layout.ConveyorConnections.Add(connection);
-            Add(station, conveyor);
-            Add(controller, new MechanicalUnit { Name = "CNV1", Task = task, ConveyorConnection = connection });
+            station.Children.Add(conveyor);
+            controller.Children.Add(new MechanicalUnit { Name = "CNV1", Task = task, ConveyorConnection = connection });
             Project.ActiveProject = station;
 
             // The host's command controls, then the add-in's start.
@@ -64,14 +64,6 @@ namespace ValleTia.Example
             detach.RaiseExecuteCommand();
             Console.WriteLine("Pressed Detach");
             PrintAttachments(station);
-        }
-
-        /// <summary>
-        /// Puts a child under its owner through the stand-in's child list.
-        /// </summary>
-        static void Add(ProjectObject owner, ProjectObject child)
-        {
-            new ChildCollection<ProjectObject>(owner).Add(child);
         }
 
         static CommandBarButtonGroup Group(string id)

@@ -39,13 +39,13 @@ namespace ValleTia.Tests
             var cnv = new Conveyor { Name = "Cnv" };
             var source = new ConveyorObjectSource();
             foreach (ProjectObject po in new ProjectObject[] { controller, robot, gripper, table, frame, cnv })
-                station.AddChild(po);
-            controller.AddChild(task);
-            controller.AddChild(unit);
-            task.AddChild(wobj);
+                station.Children.Add(po);
+            controller.Children.Add(task);
+            controller.Children.Add(unit);
+            task.Children.Add(wobj);
             robot.Task = unit.Task = task;
-            table.AddChild(box);
-            cnv.AddChild(source);
+            table.Children.Add(box);
+            cnv.Children.Add(source);
             cnv.Layout.ConveyorConnections.Add(unit.ConveyorConnection);
             source.ConveyorObjectPrototypes.Add(new ConveyorObjectPrototype { GraphicComponent = new Part { Name = "Crate" }, ConveyorObject = new ConveyorObject(), Pitch = 0.5 });
             Project.ActiveProject = station;
@@ -149,7 +149,7 @@ namespace ValleTia.Tests
             tool.Frames.Add(toolFrame);
             station.GraphicComponents.Add(tool);
             var light = new Light { Type = LightType.Spot };
-            station.AddChild(light);
+            station.Children.Add(light);
             Attach(gripper, robot);
 
             Assert.Empty(Show(Generic[0], gripper));

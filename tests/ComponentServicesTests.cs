@@ -89,25 +89,26 @@ namespace ValleTia.Tests
         }
 
         [Fact]
-        public async Task ImportIntoGroupAddsLinkAndTagsZip()
+        public async Task ImportIntoGroupAddsLinkRecordsReplacementAndTagsZip()
         {
             var group = new GraphicComponentGroup { Name = "Group" };
             m_station.GraphicComponents.Add(group);
+            string cell = Path.Combine(m_dir, "cell.rsstn");
+            new Station { Name = "Cell" }.SaveCopyAs(cell, true);
             string stl = MakeFile("box.stl"), zip = MakeFile("kit.zip");
-            // The station target for replacements is only ever the parent, or a Station that an
-            // import returned; a group parent importing parts never has one, so none is recorded.
+            // The station that the first item gives is the target of the later replacement records.
             var replacements = new Dictionary<string, string> { { Path.GetFullPath(stl), "old.stl" } };
 
-            var result = (await ComponentServices.ImportComponents(new[] { stl, zip }, true, group, null, GeoImportOptions.Default, replacements, false)).ToList();
+            var result = (await ComponentServices.ImportComponents(new[] { cell, stl, zip }, true, group, null, GeoImportOptions.Default, replacements, false)).ToList();
 
             Assert.Equal(group.GraphicComponents, result);
-            var box = (Part)result[0];
+            var box = (Part)result[1];
             Assert.Equal(stl, box.Source);
             Assert.Equal(File.GetLastWriteTimeUtc(stl), box.SourceDateTime);
-            Assert.Empty(m_station.ReplacedFiles);
-            var tag = Assert.IsType<ComponentDocumentInfo>(result[1].Tag);
+            Assert.Equal(stl, ((Station)result[0]).ReplacedFiles["old.stl"]);
+            var tag = Assert.IsType<ComponentDocumentInfo>(result[2].Tag);
             Assert.Equal("kit.zip", tag.FileName);
-            Assert.Equal(zip, result[1].Source);
+            Assert.Equal(zip, result[2].Source);
         }
 
         [Fact]

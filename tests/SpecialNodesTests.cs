@@ -13,7 +13,7 @@ namespace ValleTia.Tests
         static T Add<T>(ProjectObject parent, string name) where T : ProjectObject, new()
         {
             var po = new T { Name = name };
-            parent.AddChild(po);
+            parent.Children.Add(po);
             return po;
         }
 

@@ -12,10 +12,16 @@ namespace ABB.Robotics.RobotStudio
     {
         List<ProjectObject> m_children = new List<ProjectObject>();
 
+        public ProjectObject()
+        {
+            Children = new ChildCollection<ProjectObject>(this);
+        }
+
         public string Name { get; set; }
         public ProjectObject Parent { get; internal set; }
         public string UniqueId { get; } = Guid.NewGuid().ToString();
-        public IEnumerable<ProjectObject> Children => m_children;
+        public ChildCollection<ProjectObject> Children { get; }
+        internal IEnumerable<ProjectObject> ChildList => m_children;
 
         public Project ContainingProject
         {
@@ -78,7 +84,7 @@ namespace ABB.Robotics.RobotStudio
         public void Add(T item) => m_owner.AddChild(item);
         public bool Remove(T item) => Contains(item) && m_owner.RemoveChild(item);
         public bool Contains(T item) => item != null && item.Parent == m_owner;
-        public IEnumerator<T> GetEnumerator() => m_owner.Children.OfType<T>().GetEnumerator();
+        public IEnumerator<T> GetEnumerator() => m_owner.ChildList.OfType<T>().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 

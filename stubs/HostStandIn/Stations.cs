@@ -206,6 +206,14 @@ namespace ABB.Robotics.RobotStudio.Stations
             IHasGraphicComponents host = this as IHasGraphicComponents;
             if (host == null)
                 throw new InvalidOperationException(Name + " cannot hold components");
+            if (IsStnDoc(fileName))
+            {
+                // A station file comes in as a station component holding its contents.
+                var station = new Station { Name = Path.GetFileNameWithoutExtension(fileName) };
+                station.LoadStation(fileName, false, Path.GetDirectoryName(fileName));
+                host.GraphicComponents.Add(station);
+                return station;
+            }
             return ImportPart(host.GraphicComponents, fileName);
         }
 
