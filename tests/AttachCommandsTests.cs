@@ -128,6 +128,8 @@ namespace ValleTia.Tests
         [Fact]
         public void HoverHighlightsTargetUntilTimerClearsIt()
         {
+            // Commands come on the host's UI thread: one that has a message queue for the timer.
+            Application.DoEvents();
             Group(Generic[0]).RaiseTrackCommandBarControl(table);
             Assert.True(table.IsHighlighted);
             Group(Generic[0]).RaiseTrackCommandBarControl(frame);
