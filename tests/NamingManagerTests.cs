@@ -123,7 +123,7 @@ namespace ValleTia.Tests
             UpdateAllMoveInstructionsWobjChanged(task, p, "wold", "wnew");
             Assert.Equal(new[] { "p wnew", "p wnew", "p x", "q wold" }, m.Select(V));
             Assert.False(undo.IsInUndoStep);
-            undo.BeginUndoStep("caller");
+            undo.AppendToUndoStep("caller");
             UpdateAllMoveInstructionsWobjChanged(task, p, "wnew", "w2");
             Assert.True(undo.IsInUndoStep);
             undo.EndUndoStep();

@@ -65,7 +65,7 @@ namespace ValleTia.AttachmentManager
 			if (station == null || parentObj == null)
 				return;
 
-			Project.UndoContext.BeginUndoStep("Attach");
+			Project.UndoContext.AppendToUndoStep("Attach");
 			try
 			{
 				foreach (ProjectObject child in objects.OfType<ProjectObject>())

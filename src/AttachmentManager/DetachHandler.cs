@@ -18,7 +18,7 @@ namespace ValleTia.AttachmentManager
 			if (station == null)
 				return;
 
-			Project.UndoContext.BeginUndoStep("Detach");
+			Project.UndoContext.AppendToUndoStep("Detach");
 			try
 			{
 				foreach (Attachment att in station.Attachments.Where(a => objects.Contains(a.AttachmentChild)).ToArray())

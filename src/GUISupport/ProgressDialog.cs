@@ -78,11 +78,6 @@ namespace ValleTia.GUISupport
             set { OnDialogThread(() => m_message.Text = value); }
         }
 
-        public int ProgressValue
-        {
-            get { return OnDialogThread(() => m_progressBar.Value); }
-        }
-
         /// <summary>
         /// True once Cancel was pressed.
         /// </summary>

@@ -130,11 +130,6 @@ namespace ABB.Robotics.RobotStudio
 
         public bool IsInUndoStep { get; private set; }
 
-        public void BeginUndoStep(string name)
-        {
-            IsInUndoStep = true;
-        }
-
         public void AppendToUndoStep(string name)
         {
             IsInUndoStep = true;

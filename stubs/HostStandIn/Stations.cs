@@ -163,13 +163,7 @@ namespace ABB.Robotics.RobotStudio.Stations
         public const string InternetSourcePrefix = "online:";
         static readonly string[] s_geometryExtensions = { ".sat", ".stl", ".step", ".stp", ".iges", ".igs", ".jt", ".wrl", ".obj" };
 
-        GraphicComponentLibrary m_library;
-
-        public GraphicComponentLibrary Library
-        {
-            get { return m_library; }
-            set { m_library = value; }
-        }
+        public GraphicComponentLibrary Library { get; set; }
 
         public virtual IEnumerable<GraphicComponent> ChildInstances => Enumerable.Empty<GraphicComponent>();
         public bool UIVisible { get; set; } = true;
@@ -196,9 +190,9 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public void DisconnectFromLibrary()
         {
-            GraphicComponentLibrary lib = m_library;
-            m_library = null;
-            Project.UndoContext.Log(() => m_library = lib);
+            GraphicComponentLibrary lib = Library;
+            Library = null;
+            Project.UndoContext.Log(() => Library = lib);
         }
 
         public GraphicComponent ImportGeometryPart(string fileName, bool useUnits)
