@@ -44,7 +44,7 @@ namespace ValleTia.Tests
 
             Assert.Equal(new[]
             {
-                "T_ROB1", "tool2 tool10", "Path2 Path10", "wobj2 wobj10", "jt2 jt10", "p2 p10",
+                "T_ROB1", "tool2 tool10", "Path2 Path10", "wobj2 wobj10 " + typeof(SpecialNodeJointTargets), "jt2 jt10", "p2 p10",
             }, nodes.Select(n => string.Join(" ", Names(n.GetNodeChildren()))));
             Assert.All(nodes, n => Assert.True(n.HasNodeChildren()));
         }
@@ -60,7 +60,8 @@ namespace ValleTia.Tests
 
             // A joint target alone makes it expandable, through its joint target node.
             Assert.True(targets.HasNodeChildren());
-            Assert.Empty(targets.GetNodeChildren());
+            var jointTargets = Assert.IsType<SpecialNodeJointTargets>(Assert.Single(targets.GetNodeChildren()));
+            Assert.Equal(new[] { "jt1" }, Names(jointTargets.GetNodeChildren()));
             Assert.False(loose.HasNodeChildren());
             Assert.Empty(loose.GetNodeChildren());
         }

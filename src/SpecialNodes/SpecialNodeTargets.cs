@@ -5,7 +5,7 @@ using ABB.Robotics.RobotStudio.UI;
 namespace ValleTia.SpecialNodes
 {
     /// <summary>
-    /// Node listing the work objects of a task.
+    /// Node listing the work objects of a task, and its joint target node.
     /// </summary>
     public class SpecialNodeTargets : SpecialNodeBase
     {
@@ -28,8 +28,7 @@ namespace ValleTia.SpecialNodes
         public override bool HasNodeChildren()
         {
             RsTask task = (RsTask)Parent;
-            // Joint targets also make the node expandable, through its joint target child node,
-            // even though only work objects are listed here.
+            // Joint targets also make the node expandable, through its joint target child node.
             if (task.FindFirstDataDeclarationByType(typeof(RsWorkObject)) != null)
                 return true;
             return task.FindFirstDataDeclarationByType(typeof(RsJointTarget)) != null;
@@ -37,10 +36,15 @@ namespace ValleTia.SpecialNodes
 
         public override object[] GetNodeChildren()
         {
-            // Lists only work objects, sorted naturally.
-            return ((RsTask)Parent).FindDataDeclarationsByType(typeof(RsWorkObject))
+            RsTask task = (RsTask)Parent;
+            // Lists work objects, sorted naturally, then the joint target node when there are
+            // joint targets.
+            var children = task.FindDataDeclarationsByType(typeof(RsWorkObject))
                 .OrderBy(o => o.DisplayName, UIServices.NaturalOrderSorter)
-                .ToArray();
+                .ToList<object>();
+            if (task.FindFirstDataDeclarationByType(typeof(RsJointTarget)) != null)
+                children.Add(new SpecialNodeJointTargets(this));
+            return children.ToArray();
         }
     }
 }
