@@ -403,9 +403,9 @@ namespace ValleTia.AttachmentManager
 			// Get all sources and layouts
 			var tracks = new Dictionary<Conveyor, Dictionary<object, string>>();
 			// Prototypes are added to displayCommands so they drop out of the main list and show
-			// only under their conveyor's header. This loop must run before the removal loop
-			// below.
-			foreach (var wp in attachTargets.Where(o => o.Key is ConveyorObjectPrototype))
+			// only under their conveyor's header; those already queued for removal show nowhere.
+			// This loop must run before the removal loop below.
+			foreach (var wp in attachTargets.Where(o => o.Key is ConveyorObjectPrototype && !displayCommands.Contains(o.Key)))
 			{
 				displayCommands.Add(wp.Key);
 				var wPiece = (ConveyorObjectPrototype)wp.Key;
