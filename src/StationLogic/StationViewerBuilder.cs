@@ -94,19 +94,27 @@ namespace ValleTia.StationLogic
             File.Copy(Path.Combine(ApiConfiguration.Bin32Directory, "StationViewerUnpacker.exe"),
                 exeFileName, true);
             IntPtr resHandle = BeginUpdateResource(exeFileName, false);
-
-            AddSimRecording(tempDir, resHandle);
-            // Must run before AddBinary for the kinematics DLL, because it sets customKin.
-            CopyLibrariesAndStation(stn, tempDir, resHandle, out bool customKin);
-            AddBinaries(as64Bit, resHandle);
-            if (customKin)
-                AddBinary("CustomKinematics.dll", as64Bit, resHandle);
-            AddResources(resHandle);
-            AddGraphicalAssets(resHandle);
-            AddSchemas(resHandle);
-            EndUpdateResource(resHandle, false);
-            // Only scratch copies live here, so a failed delete is ignored.
-            try { Directory.Delete(tempDir, true); } catch { }
+            // On a failure the update is discarded, so nothing is written.
+            bool discard = true;
+            try
+            {
+                AddSimRecording(tempDir, resHandle);
+                // Must run before AddBinary for the kinematics DLL, because it sets customKin.
+                CopyLibrariesAndStation(stn, tempDir, resHandle, out bool customKin);
+                AddBinaries(as64Bit, resHandle);
+                if (customKin)
+                    AddBinary("CustomKinematics.dll", as64Bit, resHandle);
+                AddResources(resHandle);
+                AddGraphicalAssets(resHandle);
+                AddSchemas(resHandle);
+                discard = false;
+            }
+            finally
+            {
+                EndUpdateResource(resHandle, discard);
+                // Only scratch copies live here, so a failed delete is ignored.
+                try { Directory.Delete(tempDir, true); } catch { }
+            }
         }
 
         /// <summary>
@@ -284,51 +292,57 @@ namespace ValleTia.StationLogic
         /// <param name="subDir">Added to file name as folder relative </param>
         static void AddFileToResource(IntPtr handle, string fileName, string subDir)
         {
-            FileStream fs = File.OpenRead(fileName);
-
-            // The (int) cast assumes the file is under 2 GB.
-            int bufferSize = Math.Min(8 * 1024 * 1024, (int)fs.Length);
-            byte[] bufferU;
-            byte[] bufferC;
-            while (true)
+            using (FileStream fs = File.OpenRead(fileName))
             {
-                try
+                // The (int) cast assumes the file is under 2 GB.
+                int bufferSize = Math.Min(8 * 1024 * 1024, (int)fs.Length);
+                byte[] bufferU;
+                byte[] bufferC;
+                while (true)
                 {
-                    bufferU = new byte[bufferSize];
-                    // Output buffer with room for data that does not compress: size plus 0.1% plus
-                    // 12 bytes, e.g. 8,388,608 + 12 + 8,388 for a full chunk.
-                    bufferC = new byte[(bufferSize) + 12 + bufferSize / 1000];
-                    break;
+                    try
+                    {
+                        bufferU = new byte[bufferSize];
+                        // Output buffer with room for data that does not compress: size plus 0.1% plus
+                        // 12 bytes, e.g. 8,388,608 + 12 + 8,388 for a full chunk.
+                        bufferC = new byte[(bufferSize) + 12 + bufferSize / 1000];
+                        break;
+                    }
+                    catch (OutOfMemoryException)
+                    {
+                        // On allocation failure the chunk size is halved and retried, e.g. 8 MB then 4
+                        // MB.
+                        bufferSize = (bufferSize + 1) / 2;
+                    }
                 }
-                catch (OutOfMemoryException)
+                int index = 1;
+
+                while (true)
                 {
-                    // On allocation failure the chunk size is halved and retried, e.g. 8 MB then 4
-                    // MB.
-                    bufferSize = (bufferSize + 1) / 2;
+                    int readbytes = fs.Read(bufferU, 0, bufferSize);
+
+                    if (readbytes == 0)
+                        break;
+                    int bufCSize = bufferC.Length;
+                    Compress2(bufferC, ref bufCSize, bufferU, readbytes, 9);
+                    IntPtr ptrPacked = Marshal.AllocHGlobal(bufCSize + 4);
+                    try
+                    {
+                        // The header is the buffer capacity, not readbytes, so the last chunk's header can
+                        // be larger than the data it holds.
+                        Marshal.WriteInt32(ptrPacked, bufferU.Length);
+                        for (int j = 0; j < bufCSize; j++)
+                            Marshal.WriteByte(ptrPacked, j + 4, bufferC[j]);
+                        string destinationName = Path.Combine(subDir ?? "",
+                            Path.GetFileName(fileName) + "." + (index++).ToString("00")).ToUpperInvariant();
+                        UpdateResource(handle, RT_RCDATA, destinationName, 0, ptrPacked, (uint)(bufCSize + 4));
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(ptrPacked);
+                    }
                 }
             }
-            int index = 1;
-
-            while (true)
-            {
-                int readbytes = fs.Read(bufferU, 0, bufferSize);
-
-                if (readbytes == 0)
-                    break;
-                int bufCSize = bufferC.Length;
-                Compress2(bufferC, ref bufCSize, bufferU, readbytes, 9);
-                IntPtr ptrPacked = Marshal.AllocHGlobal(bufCSize + 4);
-                // The header is the buffer capacity, not readbytes, so the last chunk's header can
-                // be larger than the data it holds.
-                Marshal.WriteInt32(ptrPacked, bufferU.Length);
-                for (int j = 0; j < bufCSize; j++)
-                    Marshal.WriteByte(ptrPacked, j + 4, bufferC[j]);
-                string destinationName = Path.Combine(subDir ?? "",
-                    Path.GetFileName(fileName) + "." + (index++).ToString("00")).ToUpperInvariant();
-                UpdateResource(handle, RT_RCDATA, destinationName, 0, ptrPacked, (uint)(bufCSize + 4));
-                Marshal.FreeHGlobal(ptrPacked);
-            }
-            fs.Close();
         }
 
 
