@@ -285,24 +285,24 @@ namespace ValleTia.AttachmentManager
 				if (selItem is Light light && (light.Type == LightType.Direct || light.Type == LightType.Point))
 					return;
 
-				var curSelientems = new List<ProjectObject>();
+				var curSelItems = new List<ProjectObject>();
 
 				// These calls return null only when there is no active station, and ValidSelection
 				// has already ruled that out, so AddRange never gets null here.
-				curSelientems.AddRange(GetMechanismAttachTargets(selItem));
-				curSelientems.AddRange(GetGCAttachTargets(selItem));
-				curSelientems.AddRange(GetSCAttachTargets(selItem));
-				curSelientems.AddRange(GetFrameAttachTargets(selItem));
+				curSelItems.AddRange(GetMechanismAttachTargets(selItem));
+				curSelItems.AddRange(GetGCAttachTargets(selItem));
+				curSelItems.AddRange(GetSCAttachTargets(selItem));
+				curSelItems.AddRange(GetFrameAttachTargets(selItem));
 				if (validTargets == null)
 				{
-					validTargets = curSelientems;
+					validTargets = curSelItems;
 				}
 				else
 				{
 					// Each further selected object narrows the list to targets every object so far
 					// can attach to. The first object seeds the list, so with one object selected
 					// its targets are used as they are.
-					validTargets = validTargets.Intersect(curSelientems);
+					validTargets = validTargets.Intersect(curSelItems);
 				}
 			}
 
