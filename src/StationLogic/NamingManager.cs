@@ -290,12 +290,12 @@ namespace ValleTia.StationLogic {
         /// task are searched.
         /// </summary>
         public static void UpdateAllMoveInstructions(RsJointTarget jointTarget, string newName) {
-            RsTask RsTask = jointTarget.Parent as RsTask;
-            if (RsTask == null) {
+            RsTask task = jointTarget.Parent as RsTask;
+            if (task == null) {
                 return;
             }
             // Loop all move instructions in all path procedures of the RsTask, change target robtarget when target robtarget is changed.
-            foreach (RsPathProcedure pathProcedure in RsTask.PathProcedures) {
+            foreach (RsPathProcedure pathProcedure in task.PathProcedures) {
                 foreach (RsInstruction instruction in pathProcedure.Instructions) {
                     RsMoveInstruction moveInstruction = instruction as RsMoveInstruction;
                     if (moveInstruction != null) {
@@ -304,13 +304,13 @@ namespace ValleTia.StationLogic {
                         // matches keeps its via point as it is.
                         RsInstructionArgument toPointArgument = moveInstruction.GetToJointPosArgument();
                         if (toPointArgument != null
-                            && (RsTask.FindDataDeclarationFromModuleScope(toPointArgument.Value, pathProcedure.ModuleName) as RsJointTarget) == jointTarget) {
+                            && (task.FindDataDeclarationFromModuleScope(toPointArgument.Value, pathProcedure.ModuleName) as RsJointTarget) == jointTarget) {
                             toPointArgument.Value = newName;
                         }
                         else {
                             toPointArgument = moveInstruction.GetViaPointArgument();
                             if (toPointArgument != null) {
-                                RsJointTarget jt = RsTask.FindDataDeclarationFromModuleScope(toPointArgument.Value, pathProcedure.ModuleName) as RsJointTarget;
+                                RsJointTarget jt = task.FindDataDeclarationFromModuleScope(toPointArgument.Value, pathProcedure.ModuleName) as RsJointTarget;
                                 if (jt == jointTarget) {
                                     toPointArgument.Value = newName;
                                 }
@@ -383,10 +383,9 @@ namespace ValleTia.StationLogic {
                         RsInstructionArgument toPointArgument = moveInstruction.GetToPointArgument();
                         if (toPointArgument != null) {
                             RsRobTarget toRobtarget = task.FindDataDeclarationFromModuleScope(toPointArgument.Value, pathProcedure.ModuleName) as RsRobTarget;
-                            RsRobTarget robtarget = toRobtarget as RsRobTarget;
                             // Only instructions whose to-point resolves to the given robtarget are
                             // touched. Circular and via points do not affect the work object.
-                            if (toRobtarget != null && robtarget == matchRobtarget) {
+                            if (toRobtarget != null && toRobtarget == matchRobtarget) {
                                 // Change the Wobj accordingly
                                 RsInstructionArgument wobjArgument = moveInstruction.GetWObjArgument();
                                 if (wobjArgument != null) {
@@ -406,13 +405,13 @@ namespace ValleTia.StationLogic {
             }
         }
         public static void UpdateAllMoveInstructions(RsToolData tooldata, string newName) {
-            RsTask RsTask = tooldata.Parent as RsTask;
-            if (RsTask == null) {
+            RsTask task = tooldata.Parent as RsTask;
+            if (task == null) {
                 return;
             }
 
             // Loop all move instructions in all path procedures of the RsTask, change to match tooldata name.
-            foreach (RsPathProcedure pathProcedure in RsTask.PathProcedures) {
+            foreach (RsPathProcedure pathProcedure in task.PathProcedures) {
                 foreach (RsInstruction instruction in pathProcedure.Instructions) {
                     RsMoveInstruction moveInstruction = instruction as RsMoveInstruction;
                     if (moveInstruction != null) {
@@ -420,7 +419,7 @@ namespace ValleTia.StationLogic {
                         if (toolArgument != null) {
                             // Only tool arguments that resolve, within the procedure's module
                             // scope, to this exact declaration are renamed.
-                            RsToolData td = RsTask.FindDataDeclarationFromModuleScope(toolArgument.Value, pathProcedure.ModuleName) as RsToolData;
+                            RsToolData td = task.FindDataDeclarationFromModuleScope(toolArgument.Value, pathProcedure.ModuleName) as RsToolData;
                             if (td == tooldata) {
                                 toolArgument.Value = newName;
                             }
@@ -430,13 +429,13 @@ namespace ValleTia.StationLogic {
             }
         }
         public static void UpdateAllMoveInstructions(RsWorkObject wobj, string newName) {
-            RsTask RsTask = wobj.Parent as RsTask;
-            if (RsTask == null) {
+            RsTask task = wobj.Parent as RsTask;
+            if (task == null) {
                 return;
             }
 
             // Loop all move instructions in all path procedures of the RsTask, change to match wobj name.
-            foreach (RsPathProcedure pathProcedure in RsTask.PathProcedures) {
+            foreach (RsPathProcedure pathProcedure in task.PathProcedures) {
                 foreach (RsInstruction instruction in pathProcedure.Instructions) {
                     RsMoveInstruction moveInstruction = instruction as RsMoveInstruction;
                     if (moveInstruction != null) {
@@ -444,7 +443,7 @@ namespace ValleTia.StationLogic {
                         if (wobjArgument != null) {
                             // Only work object arguments that resolve, within the procedure's
                             // module scope, to this exact declaration are renamed.
-                            RsWorkObject wo = RsTask.FindDataDeclarationFromModuleScope(wobjArgument.Value, pathProcedure.ModuleName) as RsWorkObject;
+                            RsWorkObject wo = task.FindDataDeclarationFromModuleScope(wobjArgument.Value, pathProcedure.ModuleName) as RsWorkObject;
                             if (wo == wobj) {
                                 wobjArgument.Value = newName;
                             }
@@ -454,12 +453,12 @@ namespace ValleTia.StationLogic {
             }
         }
         public static void UpdateAllPathCalls(RsPathProcedure renamedPath, string newName) {
-            RsTask RsTask = renamedPath.Parent as RsTask;
-            if (RsTask == null) {
+            RsTask task = renamedPath.Parent as RsTask;
+            if (task == null) {
                 return;
             }
             // Loop all path call instructions in all path procedures of the RsTask and update references.
-            foreach (RsPathProcedure rp in RsTask.PathProcedures) {
+            foreach (RsPathProcedure rp in task.PathProcedures) {
                 // The match uses the path's current name, ignoring case, so this must run before
                 // the path itself is renamed. ToArray takes a snapshot before the names change.
                 foreach (RsPathCallInstruction pathInstruction in rp.Instructions.OfType<RsPathCallInstruction>().Where(instr => instr.Name.Equals(renamedPath.Name, StringComparison.OrdinalIgnoreCase)).ToArray()) {
