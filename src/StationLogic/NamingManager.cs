@@ -189,7 +189,7 @@ namespace ValleTia.StationLogic {
                 int seqNumber = (int)m_TypeToUniqueNameTable[key];
                 // Keeps the stored next number at 1 or above. Repeated undos stop at "X_1" instead
                 // of going to 0 or below.
-                if (seqNumber > 1) {
+                if (seqNumber > SEQUENCE_NUMBER_INIT_VALUE) {
                     // The lowest number we should assign is 1.
                     m_TypeToUniqueNameTable[key] = --seqNumber;
                 }
