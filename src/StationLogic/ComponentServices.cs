@@ -131,8 +131,7 @@ namespace ValleTia.StationLogic
         {
             // Awaits the download, so the import below always works on a local path.
             var url = await DocumentManager.GetLocalCopyAsync(docInfo);
-            var comp = await ImportComponent(url, importGeometry, parent, position);
-            return comp;
+            return await ImportComponent(url, importGeometry, parent, position);
         }
 
         /// <summary>
@@ -212,11 +211,11 @@ namespace ValleTia.StationLogic
                             Part part;
                             // With an active mechanism the geometry goes under that mechanism;
                             // otherwise it goes under the station.
-                            Mechanism mech = ((Station)parent).ActiveMechanism;
+                            Mechanism mech = station.ActiveMechanism;
                             if (mech != null)
                                 part = mech.ImportGeometryPart(fileName, position);
                             else
-                                part = ((Station)parent).ImportGeometryPart(fileName, position);
+                                part = station.ImportGeometryPart(fileName, position);
 
                             switch (geoOptions)
                             {
