@@ -336,19 +336,19 @@ namespace ValleTia.StationLogic
                 return fileNamesOrDocInfos;
             }
 
-            System.Windows.IDataObject dataObject2 = dataObj as System.Windows.IDataObject;
-            if (dataObject2 != null)
+            System.Windows.IDataObject wpfDataObject = dataObj as System.Windows.IDataObject;
+            if (wpfDataObject != null)
             {
                 IEnumerable fileNamesOrDocInfos = Enumerable.Empty<object>();
 
-                if (dataObject2.GetDataPresent(typeof(string[])) || dataObject2.GetDataPresent(System.Windows.DataFormats.FileDrop))
+                if (wpfDataObject.GetDataPresent(typeof(string[])) || wpfDataObject.GetDataPresent(System.Windows.DataFormats.FileDrop))
                 {
-                    fileNamesOrDocInfos = dataObject2.GetData(typeof(string[])) as IEnumerable;
+                    fileNamesOrDocInfos = wpfDataObject.GetData(typeof(string[])) as IEnumerable;
                     if (fileNamesOrDocInfos == null)
-                        fileNamesOrDocInfos = dataObject2.GetData(DataFormats.FileDrop) as IEnumerable;
+                        fileNamesOrDocInfos = wpfDataObject.GetData(DataFormats.FileDrop) as IEnumerable;
                 }
-                else if (dataObject2.GetDataPresent(typeof(DocumentInfo[])))
-                    fileNamesOrDocInfos = dataObject2.GetData(typeof(DocumentInfo[])) as IEnumerable;
+                else if (wpfDataObject.GetDataPresent(typeof(DocumentInfo[])))
+                    fileNamesOrDocInfos = wpfDataObject.GetData(typeof(DocumentInfo[])) as IEnumerable;
 
                 return fileNamesOrDocInfos;
             }
