@@ -221,15 +221,15 @@ namespace ValleTia.StationLogic
                 AddBinary(file, as64Bit, resHandle);
         }
 
-        static void AddBinary(string s, bool as64Bit, IntPtr resHandle)
+        static void AddBinary(string file, bool as64Bit, IntPtr resHandle)
         {
             // Files missing from the chosen bin directory fall back to the system directory; a
             // file found in neither is skipped without error.
-            string fileName = Path.Combine(as64Bit ? ApiConfiguration.BinDirectory : ApiConfiguration.Bin32Directory, s);
+            string fileName = Path.Combine(as64Bit ? ApiConfiguration.BinDirectory : ApiConfiguration.Bin32Directory, file);
             if (!File.Exists(fileName))
             {
                 // When Robotstudio is 32bit and its a sealed 32bit pack, these files exist in windows system directory.
-                fileName = Path.Combine(Environment.SystemDirectory, s);
+                fileName = Path.Combine(Environment.SystemDirectory, file);
                 if (!File.Exists(fileName))
                     return;
             }
@@ -249,7 +249,7 @@ namespace ValleTia.StationLogic
         static void AddResources(IntPtr resHandle)
         {
             // Resources
-            string[] resARoot = new[]
+            string[] resourceFiles = new[]
             {
                 "StationViewer.resources.dll",
                 "StudioAppFramework.resources.dll",
@@ -259,13 +259,13 @@ namespace ValleTia.StationLogic
             };
             // Each subdirectory of the 32-bit bin directory is taken as a culture folder, and its
             // name becomes the folder prefix of the resource.
-            foreach (string file in Directory.GetDirectories(ApiConfiguration.Bin32Directory))
+            foreach (string cultureDir in Directory.GetDirectories(ApiConfiguration.Bin32Directory))
             {
-                foreach (var resA in resARoot)
+                foreach (var resourceFile in resourceFiles)
                 {
-                    var resName = Path.Combine(file, resA);
+                    var resName = Path.Combine(cultureDir, resourceFile);
                     if (File.Exists(resName))
-                        AddFileToResource(resHandle, resName, Path.GetFileName(file));
+                        AddFileToResource(resHandle, resName, Path.GetFileName(cultureDir));
                 }
             }
         }
