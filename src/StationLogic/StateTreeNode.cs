@@ -73,7 +73,7 @@ namespace ValleTia.StationLogic
             // overload then throws on GetControllerConnection.
             return WriteControllerValue(ctrlElem, Object as RsIrc5Controller, States, Text);
         }
-        #region Write stand properties
+        #region Write standard properties
         /// <summary>
         /// Each flag writes one child element, and only when the object also implements the
         /// matching interface; a flag without that interface is skipped silently. Several flags on
